@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace ZendeVik.Utilities
+{
+    public static class IO
+    {
+        public static string Desktop
+        {
+            get
+            {
+                return Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            }
+        }
+        public static string AppData
+        {
+            get
+            {
+                return Application.persistentDataPath;
+            }
+        }
+        public static string Project
+        {
+            get
+            {
+                return Application.dataPath;
+            }
+        }
+        public static string LastFilePath { get; private set; }
+
+        public static void SaveBinary(string path, object toSave)
+        {
+            Debug.Log(string.Format("Saving {0}...", toSave));
+            using (FileStream stream = new FileStream(path, FileMode.Create))
+            {
+                new BinaryFormatter().Serialize(stream, toSave);
+            }
+            LastFilePath = path;
+            Debug.Log("Data saved.");
+        }
+        public static void SaveBinaryJson(this object data, string path)
+        {
+            Debug.Log("Saving Binary Json...");
+            data = JsonConvert.SerializeObject(data);
+            SaveBinary(path, data);
+            Debug.Log("Binary Json saved.");
+        }
+
+        public static T LoadBinary<T>(string path)
+        {
+            if(!Exists(path))
+            {
+                Debug.LogWarning("File does not exist.");
+                return default;
+            }    
+            BinaryFormatter formatter = new BinaryFormatter();
+            using (FileStream stream = new FileStream(path, FileMode.Open))
+            {
+                object r = formatter.Deserialize(stream);
+                LastFilePath = path;
+                return (T)r;
+            }
+        }
+        public static T LoadBinaryJson<T>(string path)
+        {
+            return JsonConvert.DeserializeObject<T>(LoadBinary<string>(path));
+        }
+        public static void SaveJSON(string path, object content)
+        {
+            string jPath = path.EndsWith(".json") ? path : path + ".json";
+            CreateFile(jPath, JsonConvert.SerializeObject(content, Formatting.Indented));
+            LastFilePath = jPath;
+        }
+        public static T LoadJSON<T>(string path)
+        {
+            T data = JsonConvert.DeserializeObject<T>(File.ReadAllText(path));
+            LastFilePath = path;
+            return data;
+        }
+        public static void CreateFile(string path, string content = "")
+        {
+            LastFilePath = path;
+            File.WriteAllText(path, content);
+        }
+        public static bool Exists(string path, bool directory = false)
+        {
+            if (directory)
+            {
+                return Directory.Exists(path);
+            }
+            else
+            {
+                return File.Exists(path);
+            }
+        }
+        /// <summary>
+        /// Returns true if the file is currently in use.
+        /// </summary>
+        public static bool IsFileLocked(string path)
+        {
+            try
+            {
+                using (FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    stream.Close();
+                }
+            }
+            catch
+            {
+                return true;
+            }
+            return false;
+        }
+        public static byte[] GetBytes(string path) => File.ReadAllBytes(path);
+
+        public static ConfiguredTaskAwaitable<bool> WriteToFile(this Stream stream, byte[] buffer, Action<float> progress = null)
+        {
+            return Task.Run(() =>
+            {
+                try
+                {
+                    int index = 0;
+                    while (index < buffer.Length)
+                    {
+                        if (stream == null || !stream.CanWrite) return false;
+                        stream.WriteByte(buffer[index]);
+                        index++;
+                        progress?.Invoke(Math.Percentage(index, buffer.Length));
+                    }
+                    stream.Dispose();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError(e);
+                    return false;
+                }
+                return true;
+            }).ConfigureAwait(true);
+        }
+    }
+}

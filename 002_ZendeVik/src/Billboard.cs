@@ -1,0 +1,18 @@
+using ZendeVik.Utilities;
+using UnityEngine;
+
+public class Billboard : MonoBehaviour
+{
+    [SerializeField] private bool invertAxis = true;
+
+    private void Awake() { Updater.Create(OnUpdate); }
+
+    private void OnUpdate(int index)
+    {
+        transform.LookAt(PlayerControlModule.instance.transform);
+        // LookAt points the local +Z axis at the player; adding 180 degrees to yaw turns the back
+        // face toward the player instead, and x is zeroed to keep it upright.
+        transform.localEulerAngles = new Vector3(0, transform.localEulerAngles.y + (invertAxis ? 180 : 0),
+            transform.localEulerAngles.z);
+    }
+}
