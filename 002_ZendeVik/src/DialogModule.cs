@@ -22,7 +22,7 @@ public class DialogModule : MonoBehaviour
             NextNode();
     }
 
-    public void OpenTree(Transform lookTarget, Dialog dialog, Action onDialogFinished)
+    public void OpenTree(Transform lookTarget, Dialog dialog, Action onDialogFinished = null)
     {
         this.onDialogFinished = onDialogFinished;
         currentDialog = dialog;

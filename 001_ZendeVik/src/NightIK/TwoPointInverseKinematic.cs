@@ -131,10 +131,10 @@ namespace ZendeVik.NightIK
          end.rotation = target.rotation;
          end.Rotate(endOffsetRotation);
 
-         // All three limits are derived from root's local euler angles.
-         this.transform.localRotation = AngularLimit(this.startRotationMinLimit, this.startRotationMaxLimit);
-         middle.localRotation = AngularLimit(this.middleRotationMinLimit, this.middleRotationMaxLimit);
-         end.localRotation = AngularLimit(this.endRotationMinLimit, this.endRotationMaxLimit);
+         // Each bone's limits apply to its own local euler angles.
+         root.localRotation = AngularLimit(root, this.startRotationMinLimit, this.startRotationMaxLimit);
+         middle.localRotation = AngularLimit(middle, this.middleRotationMinLimit, this.middleRotationMaxLimit);
+         end.localRotation = AngularLimit(end, this.endRotationMinLimit, this.endRotationMaxLimit);
       }
 
       public void SetTargetPosition(Vector3 position) => target.position = position;
@@ -227,9 +227,9 @@ namespace ZendeVik.NightIK
          }
       }
 
-      private Quaternion AngularLimit(Vector3 min, Vector3 max)
+      private Quaternion AngularLimit(Transform bone, Vector3 min, Vector3 max)
       {
-         Vector3 euler = root.localEulerAngles;
+         Vector3 euler = bone.localEulerAngles;
 
          euler.x = LimitAngle(euler.x, min.x, max.x, this.angularX);
          euler.y = LimitAngle(euler.y, min.y, max.y, this.angularY);

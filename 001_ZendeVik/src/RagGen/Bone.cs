@@ -136,16 +136,16 @@ namespace ZendeVik.RagGen
             if (deltaTime <= 0) return;
 
             LinearVelocity = ZendeVik.Utilities.PhysicsUtilities.CalculateLinearVelocity(
-                PreviousPose.WorldPosition,
                 CurrentPose.WorldPosition,
+                PreviousPose.WorldPosition,
                 deltaTime
             );
 
             // Uses local rotations, so the result is the joint-relative angular velocity rather
             // than the world one.
             AngularVelocity = ZendeVik.Utilities.PhysicsUtilities.CalculateAngularVelocity(
-                PreviousPose.LocalRotation,
                 CurrentPose.LocalRotation,
+                PreviousPose.LocalRotation,
                 deltaTime
             );
         }

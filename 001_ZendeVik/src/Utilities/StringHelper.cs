@@ -6,7 +6,7 @@ namespace ZendeVik.Utilities
     {
         public static bool HasExtension(this string input) => Path.HasExtension(input);
 
-        public static string TrimExtension(this string input) => Path.GetFileNameWithoutExtension(input);
+        public static string TrimExtension(this string input) => Path.ChangeExtension(input, null);
         public static string GetExtension(this string input) => Path.GetExtension(input);
 
         public static string GetFileFromPath(this string input) => Path.GetFileName(input);

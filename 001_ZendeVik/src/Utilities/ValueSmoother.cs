@@ -82,7 +82,7 @@ namespace ZendeVik.Utilities
             this.persist = persistThroughLoad;
             OnSmoothComplete = onSmoothComplete;
 
-            updaterIndex = Updater.Create(InternalSmooth, null, persistThroughLoad ? Updater.PersistanceType.Persist : Updater.PersistanceType.Normal, Updater.UpdateType.Normal);
+            updaterIndex = Updater.Create(InternalSmooth, null, persistThroughLoad ? Updater.PersistanceType.Persist : Updater.PersistanceType.None, Updater.UpdateType.Normal);
         }
 
         public static ValueSmoother Smooth(bool persistThroughLoad, Action onSmoothComplete, params ValueGroup[] values)
@@ -98,7 +98,7 @@ namespace ZendeVik.Utilities
                 return;
             }
 
-            updaterIndex = Updater.Create(InternalSmooth, null, persist ? Updater.PersistanceType.Persist : Updater.PersistanceType.Normal, Updater.UpdateType.Normal);
+            updaterIndex = Updater.Create(InternalSmooth, null, persist ? Updater.PersistanceType.Persist : Updater.PersistanceType.None, Updater.UpdateType.Normal);
         }
 
         public void Stop()

@@ -22,8 +22,8 @@ namespace ZendeVik.NightConsole.Language.Keywords
                 return false;
             }
 
-            string memberToSet = tokens.GetArgumentPass();
-            string args = tokens.GetArgumentPass(-1);
+            string memberToSet = Token.GetArgumentPass(tokens, 0);
+            string args = Token.GetArgumentPass(tokens, -1);
 
             // The lookup checks the concrete type, then only its direct base type. Members further
             // up the hierarchy are not found.

@@ -1,0 +1,13 @@
+// Stands in for Unity; not the engine. Editor-only drawing: nothing is drawn.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawRay(Vector3 from, Vector3 direction) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+    }
+}
