@@ -32,6 +32,8 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
         /// <summary>Every address given to Application.OpenURL, in order.</summary>
         public static List<string> OpenedUrls { get; } = new List<string>();
+        /// <summary>The texture last given to Cursor.SetCursor.</summary>
+        public static Texture2D CursorImage => Cursor.texture;
 
         /// <summary>Starts play mode once: Application.isPlaying, then every [RuntimeInitializeOnLoadMethod].</summary>
         public static void Start()
