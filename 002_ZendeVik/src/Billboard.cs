@@ -5,7 +5,7 @@ public class Billboard : MonoBehaviour
 {
     [SerializeField] private bool invertAxis = true;
 
-    private void Awake() { Updater.Create(OnUpdate); }
+    private void Start() { Updater.Create(OnUpdate); }
 
     private void OnUpdate(int index)
     {

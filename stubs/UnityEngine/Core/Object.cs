@@ -88,12 +88,18 @@ namespace UnityEngine
         }
         public bool CompareTag(string t) => tag == t;
 
+        static readonly List<Type> adding = new List<Type>();
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
         {
-            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
+            adding.Add(type);
+            try
+            {
+                foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                    foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                        if (req != null && !adding.Contains(req) && GetComponent(req) == null) AddComponent(req);
+            }
+            finally { adding.Remove(type); }
             if (typeof(Transform).IsAssignableFrom(type))
             {
                 if (type.IsInstanceOfType(transform)) return transform;

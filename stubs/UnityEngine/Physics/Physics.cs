@@ -76,6 +76,9 @@ namespace UnityEngine
                     rb.velocity += (rb.acceleration + (rb.useGravity ? gravity : Vector3.zero)) * step + rb.velocityChange;
                     rb.velocity *= Mathf.Max(0f, 1f - step * rb.drag);
                     rb.angularVelocity *= Mathf.Max(0f, 1f - step * rb.angularDrag);
+                    // A body left to itself sleeps once its mass-normalized kinetic energy falls below sleepThreshold.
+                    if (rb.acceleration.sqrMagnitude + rb.velocityChange.sqrMagnitude == 0f && !rb.useGravity && (rb.velocity.sqrMagnitude + rb.angularVelocity.sqrMagnitude) * 0.5f < rb.sleepThreshold)
+                        rb.velocity = rb.angularVelocity = Vector3.zero;
                     pos += rb.velocity * step;
                     float w = rb.angularVelocity.magnitude;
                     if (w > 0f) rot = Quaternion.AngleAxis(w * step * Mathf.Rad2Deg, rb.angularVelocity / w) * rot;

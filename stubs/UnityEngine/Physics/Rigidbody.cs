@@ -16,6 +16,7 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
+        public float sleepThreshold { get; set; } = 0.005f;
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
