@@ -72,7 +72,7 @@ namespace ZendeVik.NightConsole.UI
             renderedButton.onClick.RemoveAllListeners();
             renderedButton.onClick.AddListener(() => Selected = renderedButton);
 
-            item.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = suggestion.Text;
+            item.GetComponentInChildren<TMPro.TextMeshProUGUI>(true).text = suggestion.Text;
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace ZendeVik.NightConsole.UI
 
             if (Selected != null)
             {
-                Selected.GetComponentInChildren<UnityEngine.UI.Outline>().enabled = false;// Disable highlight on current selected
+                Selected.GetComponentInChildren<UnityEngine.UI.Outline>(true).enabled = false;// Disable highlight on current selected
             }
 
             UnityEngine.UI.Button newSelection = content.GetChild(index).GetComponent<UnityEngine.UI.Button>();
