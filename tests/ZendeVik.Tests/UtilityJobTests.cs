@@ -93,11 +93,11 @@ namespace ZendeVik.Tests
             string path = Temp("file.bin"), done = null;
             int main = Environment.CurrentManagedThreadId, thread = 0;
             NetworkUtilities.Download(url + "file", path, onComplete: p => (done, thread) = (p, Environment.CurrentManagedThreadId));
-            Assert.True(Host.RunUntil(() => done != null));
+            Assert.True(Host.RunUntil(() => done != null, 60));
             Assert.Equal((path, main), (done, thread));
             Assert.Equal(body, File.ReadAllBytes(path));
             NetworkUtilities.Download(url + "gone", path + "2", onComplete: p => done = p);
-            Assert.True(Host.RunUntil(() => logs.Contains("Download failed!")));
+            Assert.True(Host.RunUntil(() => logs.Contains("Download failed!"), 60));
             Assert.Equal(path, done);
         }
 
