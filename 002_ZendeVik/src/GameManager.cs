@@ -73,6 +73,7 @@ public class GameManager : MonoBehaviour
         allKilled.Clear();
         allAlive.Clear();
         lastKilled = null;
+        RitualCircle.isEndSequence = false;
 
         // Clearing the static event drops handlers from the previous scene's destroyed objects.
         onQuestComplete = null;

@@ -39,6 +39,7 @@ public class ObjectiveHandler : MonoBehaviour
 
                     // The handler sets the next quest only inside the completion callback;
                     // currentQuestComplete stops Update rechecking meanwhile.
+                    currentQuestComplete = true;
                     currentQuest.CompleteQuest(PlayerControlModule, delegate
                     {
                         foreach (var keyPair in GameManager.QuestObjects)
@@ -50,7 +51,6 @@ public class ObjectiveHandler : MonoBehaviour
                         GameManager.onQuestComplete?.Invoke();
                     });
 
-                    currentQuestComplete = true;
                     return;
                 }
             }

@@ -22,8 +22,7 @@ public class RitualCircle : QuestObject
     [SerializeField] private GameObject[] _goreParts;
 
     /// <summary>
-    /// Static, so it stays set across scene loads unless something resets it. While true, player
-    /// input is locked.
+    /// Static; GameManager.Awake clears it when a level starts. While true, player input is locked.
     /// </summary>
     public static bool isEndSequence = false;
     public static bool allowGore = true;

@@ -26,6 +26,7 @@ public static class HouseContent
         manager.maryDialog = new[] {
             Talk("Mary", "Did you hear that noise last night?", "Oh, and {RandomAlive} wants the ladder back.", "Never mind.<d:0.3>..."),
             Talk("Mary", "They say {LastKilled} just left.<d:0.15> Without the car.", "<p:0.6>Gone so far: {AllKilled}.") };
+        // Mary's first visit goes 0 -> 2 -> 1, where it ends.
         manager.maryDialog[0].dialog[0].nextNodeIndex = 2;
         manager.maryDialog[0].dialog[2].nextNodeIndex = 1;
         manager.maryDialog[0].dialog[1].terminatesDialog = true;
@@ -41,7 +42,7 @@ public static class HouseContent
         manager.johnKillDialog = Talk("John", "Don't you dare.", "<p:0.5><d:0.25>Please...");
 
         // Interior.
-        var bed = Item<QuestObject>(Bed, home, 90);
+        Item<QuestObject>(Bed, home, 90);
         var fridge = Item<FridgeQuestObject>(Fridge, home, 270);
         var meat = Item<QuestObject>(Meat, home, 225);
         meat.disableOnInteract = true;
@@ -55,7 +56,8 @@ public static class HouseContent
         pan.SetActive(false);
         Set(cooker, "_pan", pan);
         Item<QuestObject>(Table, home, 135);
-        // The bedroom door turns on its hinge; its panel reaches 1 unit to the hinge's right.
+        // The bedroom door turns on its hinge; its panel reaches 1 unit to the hinge's right. Its own Awake
+        // keeps it out of the quest objects: it opens once and closes when any quest completes.
         var door = Put<Door>("BedroomDoor", null, home.x + 1f, home.y + 1f, home.z + 1.5f);
         var panel = door.gameObject.AddComponent<BoxCollider>();
         panel.center = new Vector3(0.5f, 0, 0);
