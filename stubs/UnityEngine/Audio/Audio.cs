@@ -19,7 +19,7 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         AudioClip clipField;
-        float pitchField = 1f, offset, started;
+        float pitchField = 1f, offset, startedAt;
         bool playing, loopField;
 
         public float volume { get; set; } = 1f;
@@ -34,10 +34,10 @@ namespace UnityEngine
             {
                 Check();
                 if (!playing) return offset;
-                float t = offset + (Time.time - started) * pitchField, length = clipField.length;
+                float t = offset + (Time.time - startedAt) * pitchField, length = clipField.length;
                 return loopField && length > 0f ? t % length : t;
             }
-            set { offset = value; started = Time.time; }
+            set { offset = value; startedAt = Time.time; }
         }
 
         public void Play()
@@ -45,14 +45,14 @@ namespace UnityEngine
             if (clipField == null) return;
             if (isPlaying) offset = 0f;
             playing = true;
-            started = Time.time;
+            startedAt = Time.time;
         }
         public void Stop() { playing = false; offset = 0f; }
 
-        void Rebase() { offset = time; started = Time.time; }
+        void Rebase() { offset = time; startedAt = Time.time; }
         void Check()
         {
-            if (playing && !loopField && (clipField == null || offset + (Time.time - started) * pitchField >= clipField.length)) Stop();
+            if (playing && !loopField && (clipField == null || offset + (Time.time - startedAt) * pitchField >= clipField.length)) Stop();
         }
         void OnEnable() { if (playOnAwake && clipField != null) Play(); }
         void OnDisable() => Stop();
