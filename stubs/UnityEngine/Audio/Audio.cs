@@ -69,7 +69,7 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> exposed = new Dictionary<string, float>();
-        public AudioMixer(params string[] exposedParameters) { foreach (var p in exposedParameters) exposed[p] = 0f; }
+        internal AudioMixer(params string[] exposedParameters) { foreach (var p in exposedParameters) exposed[p] = 0f; }
         public bool SetFloat(string name, float value)
         {
             if (!exposed.ContainsKey(name)) return false;

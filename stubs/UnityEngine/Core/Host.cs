@@ -32,6 +32,8 @@ namespace UnityEngine
         public static bool QuitRequested { get; internal set; }
         /// <summary>Every address given to Application.OpenURL, in order.</summary>
         public static List<string> OpenedUrls { get; } = new List<string>();
+        /// <summary>A mixer exposing the named float parameters, each at 0, as the host's asset would.</summary>
+        public static Audio.AudioMixer CreateMixer(params string[] exposedParameters) => new Audio.AudioMixer(exposedParameters);
         /// <summary>The texture last given to Cursor.SetCursor.</summary>
         public static Texture2D CursorImage => Cursor.texture;
 
