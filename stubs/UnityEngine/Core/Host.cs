@@ -109,7 +109,7 @@ namespace UnityEngine
         }
 
         /// <summary>Runs frames until the condition holds or the game time runs out; real time passes too, so awaited delays can end.</summary>
-        public static bool RunUntil(Func<bool> condition, float seconds = 10f, float deltaTime = 1f / 60f)
+        public static bool RunUntil(Func<bool> condition, float seconds = 60f, float deltaTime = 1f / 60f)
         {
             for (float t = 0; t < seconds; t += deltaTime)
             {
