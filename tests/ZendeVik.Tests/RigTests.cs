@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using ZendeVik.NightIK;
@@ -10,8 +9,6 @@ namespace ZendeVik.Tests
 {
     public class RigTests : Play
     {
-        static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value);
-
         // A scene: Body > Shoulder (IK) > Elbow > Hand, bones 1 long along z, serialized fields set as the inspector would.
         static TwoPointInverseKinematic Arm(params (string field, object value)[] fields)
         {
@@ -21,7 +18,7 @@ namespace ZendeVik.Tests
                 ik = Make<TwoPointInverseKinematic>("Shoulder", Make<Transform>("Body"));
                 var elbow = Make<Transform>("Elbow", ik.transform);
                 elbow.localPosition = Make<Transform>("Hand", elbow).localPosition = Vector3.forward;
-                foreach (var (f, v) in fields) Set(ik, f, v);
+                foreach (var (f, v) in fields) Scenes.Set(ik, f, v);
             });
             return ik;
         }
@@ -46,7 +43,7 @@ namespace ZendeVik.Tests
                     a = Make<Transform>(n, a);
                     a.localPosition = c.localPosition = Vector3.up;
                 }
-                Set(r, "defaultBoneProfile", profile);
+                Scenes.Set(r, "defaultBoneProfile", profile);
             });
             return r;
         }
@@ -113,7 +110,7 @@ namespace ZendeVik.Tests
             BoxCollider underHand = Box(0), underTarget = Box(1);
             Assert.Same(underHand, ik.CastRay().collider);
             underHand.gameObject.layer = 3;
-            Set(ik, "mask", (LayerMask)~(1 << 3));
+            Scenes.Set(ik, "mask", (LayerMask)~(1 << 3));
             ik.SetTargetPosition(new Vector3(1, 0, 2));
             Assert.Same(underTarget, ik.CastRay().collider);
             ik.SetTargetPosition(new Vector3(5, 0, 2));
