@@ -19,10 +19,10 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         AudioClip clipField;
-        float pitchField = 1f, offset, startedAt;
+        float pitchField = 1f, volumeField = 1f, offset, startedAt;
         bool playing, loopField;
 
-        public float volume { get; set; } = 1f;
+        public float volume { get => volumeField; set => volumeField = Mathf.Clamp01(value); }
         public bool playOnAwake { get; set; } = true;
         public AudioClip clip { get => clipField; set { if (value != clipField) Stop(); clipField = value; } }
         public float pitch { get => pitchField; set { Rebase(); pitchField = value; } }

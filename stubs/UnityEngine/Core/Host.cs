@@ -27,6 +27,7 @@ namespace UnityEngine
         static readonly MainThreadContext context = new MainThreadContext();
         static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
         static bool started;
+        static readonly List<MethodInfo> initializers = new List<MethodInfo>();
 
         /// <summary>True once Application.Quit has been called.</summary>
         public static bool QuitRequested { get; internal set; }
@@ -37,22 +38,36 @@ namespace UnityEngine
         /// <summary>The texture last given to Cursor.SetCursor.</summary>
         public static Texture2D CursorImage => Cursor.texture;
 
-        /// <summary>Starts play mode once: Application.isPlaying, then every [RuntimeInitializeOnLoadMethod].</summary>
+        /// <summary>Starts play mode once: Application.isPlaying; every [RuntimeInitializeOnLoadMethod] of the program's assemblies
+        /// (loaded now if need be) then runs once, as for AfterSceneLoad: after the first scene's sceneLoaded, or before the first Start.</summary>
         public static void Start()
         {
             SynchronizationContext.SetSynchronizationContext(context);
             if (started) return;
             started = true;
             Application.isPlaying = true;
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && !a.FullName.StartsWith("System") && !a.FullName.StartsWith("Microsoft")))
+            static bool Skip(string name) => name.StartsWith("System") || name.StartsWith("Microsoft") || name == "netstandard" || name == "mscorlib";
+            var seen = new HashSet<string>();
+            var queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies().Append(Assembly.GetEntryAssembly()).Where(a => a != null));
+            while (queue.Count > 0)
             {
+                var asm = queue.Dequeue();
+                if (asm.IsDynamic || Skip(asm.GetName().Name) || !seen.Add(asm.FullName)) continue;
+                foreach (var name in asm.GetReferencedAssemblies())
+                    if (!Skip(name.Name)) try { queue.Enqueue(Assembly.Load(name)); } catch (Exception) { }
                 Type[] types;
                 try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (var t in types)
                     foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute)) && m.GetParameters().Length == 0)
-                            Invoke(null, m, null);
+                            initializers.Add(m);
             }
+        }
+        static void RunInitializers()
+        {
+            var list = initializers.ToArray();
+            initializers.Clear();
+            foreach (var m in list) Invoke(null, m, null);
         }
 
         /// <summary>Ends the current play: every object not kept by DontDestroyOnLoad is gone, time, input and registrations start anew.</summary>
@@ -72,6 +87,7 @@ namespace UnityEngine
             foreach (var t in typeof(Host).Assembly.GetTypes())
                 t.GetMethod("HostReset", BindingFlags.Static | BindingFlags.NonPublic)?.Invoke(null, null);
             SceneManager.RaiseLoaded(SceneManager.active);
+            RunInitializers();
         }
 
         /// <summary>Runs one frame: fixed steps with physics, Update, coroutines, posted continuations, LateUpdate, destroys.</summary>
@@ -79,6 +95,7 @@ namespace UnityEngine
         {
             if (SynchronizationContext.Current != context) SynchronizationContext.SetSynchronizationContext(context);
             ProcessSceneLoads();
+            RunInitializers();
             Time.frameCount++;
             Time.deltaTimeFrame = deltaTime;
             Time.time += deltaTime;
@@ -162,6 +179,7 @@ namespace UnityEngine
                 op.isDone = true;
                 op.progress = 1f;
                 SceneManager.RaiseLoaded(scene);
+                RunInitializers();
                 op.RaiseCompleted();
             }
         }
