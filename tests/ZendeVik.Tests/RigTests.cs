@@ -130,7 +130,7 @@ namespace ZendeVik.Tests
             Assert.True(hips.settingsProfile != spine.settingsProfile && hips.settingsProfile != profile);
             Assert.Equal(0.5f, spine.settingsProfile.alpha);
             Assert.Equal(3f, r.weight);
-            Assert.Equal(9f / 7, spine.PhysicsBody.mass, 4);
+            Assert.Equal((1.5f, 1.5f), (hips.PhysicsBody.mass, spine.PhysicsBody.mass));
             var rb = hips.PhysicsBody;
             Assert.Equal((20, RigidbodyInterpolation.Interpolate, CollisionDetectionMode.ContinuousDynamic, 0f), (rb.solverIterations, rb.interpolation, rb.collisionDetectionMode, rb.drag));
             Assert.Equal((Vector3.up, Vector3.forward), (hips.Joint.secondaryAxis, spine.Joint.secondaryAxis));
@@ -140,7 +140,7 @@ namespace ZendeVik.Tests
 
             spine.settingsProfile.weight = 1;
             r.SetWeight(15, true);
-            Assert.Equal((9f, 3f, 9000f), (rb.mass, spine.PhysicsBody.mass, hips.Joint.angularXLimitSpring.spring));
+            Assert.Equal((11.25f, 3.75f, 11250f), (rb.mass, spine.PhysicsBody.mass, hips.Joint.angularXLimitSpring.spring));
             hips.simulatedBone.position = new Vector3(3, 1, 0);
             rb.velocity = Vector3.one;
             r.RespotionToCollisionMesh();

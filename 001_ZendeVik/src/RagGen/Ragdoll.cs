@@ -48,15 +48,14 @@ namespace ZendeVik.RagGen
 
         private Bone[] bones = new Bone[0];
         /// <summary>
-        /// Starts at 1 rather than 0, so the bone shares never add up to the full weight. For
-        /// example, three bones of weight 1 give a factor of 4, and each gets a quarter of the
-        /// total.
+        /// The sum of the bones' profile weights, so the bone shares add up to the full weight. For
+        /// example, three bones of weight 1 give a factor of 3, and each gets a third of the total.
         /// </summary>
         private float TotalWeightFactor
         {
             get
             {
-                float weightFactor = 1f;
+                float weightFactor = 0f;
 
                 // The null-conditional length makes the comparison false on a null array, so the
                 // loop runs zero times.
@@ -199,7 +198,7 @@ namespace ZendeVik.RagGen
 
         /// <summary>
         /// Each body's mass is weight × profile weight ÷ TotalWeightFactor. For example, a weight
-        /// of 2 with two bones of profile weight 1 gives 2 × 1/3 ≈ 0.67 each.
+        /// of 2 with two bones of profile weight 1 gives 2 × 1/2 = 1 each.
         /// </summary>
         internal void ApplyBoneWeight(float newWeight)
         {
