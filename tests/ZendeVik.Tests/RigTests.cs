@@ -188,6 +188,7 @@ namespace ZendeVik.Tests
             var manager = r.GetComponent<RagdollStateManager>();
             var animator = r.RagdollAnimator.Animator;
             (State, Bone.Power, float) Now() => (manager.RagdollState, r.Bones[1].settingsProfile.power, r.Bones[1].settingsProfile.alpha);
+            Host.Run(3.5f);
             r.PhysicsBody.velocity = Vector3.down * 2;
             Host.Frame();
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Skelly_Fall"));

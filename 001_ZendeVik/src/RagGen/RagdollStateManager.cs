@@ -31,14 +31,14 @@ namespace ZendeVik.RagGen
         {
             if (RagdollState == State.Dead) return;
 
-            // Falling faster than 2 units per second counts as a fall; a slower or zero downward
-            // speed counts toward recovery.
+            // Falling faster than 2 units per second counts as a fall; during a fall, a slower or
+            // zero downward speed counts toward recovery.
             if (Ragdoll.PhysicsBody.velocity.y <= -2f)
             {
                 Ragdoll.RagdollAnimator.Animator.Play("Skelly_Fall");
                 SetState(State.Falling);
             }
-            else if (Ragdoll.PhysicsBody.velocity.y <= 0)
+            else if (Ragdoll.PhysicsBody.velocity.y <= 0 && RagdollState == State.Falling)
             {
                 if(recoveryTime <= 0)
                 {
@@ -54,8 +54,8 @@ namespace ZendeVik.RagGen
                     {
                         SetStrength(0f);
                     }
-                    // The timer only runs while the vertical speed is at or below zero; rising
-                    // does not reset it.
+                    // The timer only runs during a fall while the vertical speed is at or below
+                    // zero; rising does not reset it.
                     recoveryTime -= Time.deltaTime;
                 }
             }
