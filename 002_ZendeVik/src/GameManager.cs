@@ -74,6 +74,7 @@ public class GameManager : MonoBehaviour
         allAlive.Clear();
         lastKilled = null;
         RitualCircle.isEndSequence = false;
+        Quest.redness = 0;
 
         // Clearing the static event drops handlers from the previous scene's destroyed objects.
         onQuestComplete = null;

@@ -114,10 +114,10 @@ public class Quest : ScriptableObject
     public Objective[] objectives = new Objective[0];
 
     /// <summary>
-    /// Static, so redness adds up across quests: after three increments the filter is 30% of the
-    /// way from white to red.
+    /// Static, so redness adds up across the quests of a level (GameManager clears it when a level
+    /// starts): after three increments the filter is 30% of the way from white to red.
     /// </summary>
-    private static float redness;
+    internal static float redness;
 
     public bool HasCompleted()
     {

@@ -150,6 +150,9 @@ namespace ZendeVik.Tests
             float red = (float)typeof(Quest).GetField("redness", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Begin(4);
             Assert.Equal((false, Color.Lerp(Color.white, Color.red, red + 0.1f)), (p.UIModule.playerBat.enabled, Filter()));
+            // A new level starts white again.
+            House();
+            Assert.Equal(("Wake Up", Color.white), (p.ObjectiveHandler.currentQuest.questName, Filter()));
         }
 
         [Fact]
