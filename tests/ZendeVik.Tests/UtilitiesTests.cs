@@ -30,11 +30,13 @@ namespace ZendeVik.Tests
         }
 
         [Fact]
-        public void ParseReadsNumbersAndBoolsAndNullGivesTheDefault()
+        public void ParseReadsNumbersBoolsVectorsAndColorsAndNullGivesTheDefault()
         {
             Assert.Equal(42, "42".Parse<int>());
             Assert.True("True".Parse<bool>());
             Assert.Equal(0f, "NULL".Parse<float>());
+            Assert.Equal(new Vector3(1, 2, 3), "1, 2, 3".Parse<Vector3>());
+            Assert.Equal(new Color(1, 0, 0), "1,0,0".Parse<Color>());
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace ZendeVik.Utilities
         /// Converts the text form of any value to T; null or the text "null" in any letter case
         /// gives default(T), and comma lists fill Vector3, Vector2, Color and Quaternion.
         /// </summary>
-        public static T Parse<T>(this object toParse) where T : IConvertible
+        public static T Parse<T>(this object toParse)
         {
             // toParse must not be null, since ToString is called on it before any check.
             string input = toParse.ToString();
