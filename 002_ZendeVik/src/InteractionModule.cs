@@ -38,9 +38,9 @@ public class InteractionModule : MonoBehaviour
             target.rb.isKinematic = true;
 
         target.transform.SetParent(_grabAnchor);
-        // Sets world position and rotation to zero even after parenting; the local pose relative
-        // to the anchor depends on where the anchor is.
-        target.transform.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
+        // Zero local position and rotation after parenting, so the target sits on the anchor.
+        target.transform.localPosition = Vector3.zero;
+        target.transform.localRotation = Quaternion.identity;
         currentlyHeld = target;
     }
 

@@ -138,7 +138,7 @@ namespace ZendeVik.Tests
             var rb = cup.AddComponent<Rigidbody>();
             var hands = player.GetComponent<InteractionModule>();
             hands.Grab(cup.AddComponent<Interactable>());
-            Assert.Equal((true, "GrabAnchor"), (rb.isKinematic, cup.transform.parent.name));
+            Assert.Equal((true, "GrabAnchor", cup.transform.parent.position), (rb.isKinematic, cup.transform.parent.name, cup.transform.position));
             hands.Drop();
             Assert.False(rb.isKinematic);
             Assert.Null(cup.transform.parent);
