@@ -25,6 +25,12 @@ namespace ZendeVik.Tests
             public void OnObjectInstantiated() => made++;
         }
         public class Gun { public int Ammo; public string Name { get; set; } }
+        [Serializable] public class Save
+        {
+            public static int built;
+            public List<int> scores;
+            [System.Runtime.Serialization.OnDeserialized] void Built(System.Runtime.Serialization.StreamingContext context) => built++;
+        }
 
         static string Temp(string file) => Path.Combine(Directory.CreateTempSubdirectory("zv-utils").FullName, file);
         static bool Near(Quaternion a, Quaternion b) => Quaternion.Angle(a, b) < 0.01f;
@@ -61,6 +67,10 @@ namespace ZendeVik.Tests
             var gun = IO.LoadBinaryJson<Gun>(bin);
             Assert.Equal((7, "Colt"), (gun.Ammo, gun.Name));
             Assert.Null(IO.LoadBinary<int[]>(save + ".none"));
+            IO.SaveBinary(bin, new Save { scores = new List<int> { 4 } });
+            Assert.Equal(4, IO.LoadBinary<Save>(bin).scores[0]);
+            Assert.ThrowsAny<Exception>(() => IO.LoadBinary<string>(bin)); // a save of another type is not built
+            Assert.Equal(1, Save.built);
             Assert.Contains("File does not exist.", logs);
             Assert.False(IO.IsFileLocked(bin));
             using (File.Open(bin, FileMode.Open, FileAccess.Read, FileShare.None))

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -58,7 +61,7 @@ namespace ZendeVik.Utilities
                 Debug.LogWarning("File does not exist.");
                 return default;
             }    
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new SaveBinder(typeof(T)) };
             using (FileStream stream = new FileStream(path, FileMode.Open))
             {
                 object r = formatter.Deserialize(stream);
@@ -141,6 +144,37 @@ namespace ZendeVik.Utilities
                 }
                 return true;
             }).ConfigureAwait(true);
+        }
+
+        /// <summary>
+        /// Binds only the types that a T can hold, so a save file can't make the formatter build any other type.
+        /// </summary>
+        private sealed class SaveBinder : SerializationBinder
+        {
+            private readonly HashSet<Type> allowed = new HashSet<Type>();
+
+            public SaveBinder(Type type) => Allow(type);
+
+            private void Allow(Type type)
+            {
+                if (type == null || !allowed.Add(type))
+                    return;
+                if (type.HasElementType)
+                    Allow(type.GetElementType());
+                foreach (Type argument in type.GetGenericArguments())
+                    Allow(argument);
+                for (Type t = type; t != null; t = t.BaseType)
+                    foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        Allow(field.FieldType);
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType($"{typeName}, {assemblyName}");
+                if (type != null && allowed.Contains(type))
+                    return type;
+                throw new SerializationException($"'{typeName}' is not a type of this save.");
+            }
         }
     }
 }
