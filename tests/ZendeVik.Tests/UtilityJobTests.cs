@@ -67,6 +67,7 @@ namespace ZendeVik.Tests
             var gun = IO.LoadBinaryJson<Gun>(bin);
             Assert.Equal((7, "Colt"), (gun.Ammo, gun.Name));
             Assert.Null(IO.LoadBinary<int[]>(save + ".none"));
+            Assert.Null(IO.LoadBinaryJson<Gun>(save + ".none"));
             IO.SaveBinary(bin, new Save { scores = new List<int> { 4 } });
             Assert.Equal(4, IO.LoadBinary<Save>(bin).scores[0]);
             Assert.ThrowsAny<Exception>(() => IO.LoadBinary<string>(bin)); // a save of another type is not built

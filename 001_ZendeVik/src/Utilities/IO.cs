@@ -71,7 +71,8 @@ namespace ZendeVik.Utilities
         }
         public static T LoadBinaryJson<T>(string path)
         {
-            return JsonConvert.DeserializeObject<T>(LoadBinary<string>(path));
+            string json = LoadBinary<string>(path);
+            return json == null ? default : JsonConvert.DeserializeObject<T>(json);
         }
         public static void SaveJSON(string path, object content)
         {
