@@ -114,9 +114,9 @@ namespace ZendeVik.Utilities
                     stream.Close();
                 }
             }
-            catch
+            catch (IOException)
             {
-                return true;
+                return Exists(path);
             }
             return false;
         }
