@@ -92,6 +92,16 @@ namespace ZendeVik.Tests
             Host.Run(0.3f);
             Touch(TouchPhase.Began);
             Assert.Equal((1, Color.black), (downs, image.color));
+            button.SetInteractable(true);
+            Touch(TouchPhase.Began);
+            button.SetInteractable(false); // while pressed
+            Fingers(TouchPhase.Stationary);
+            Host.Run(0.3f);
+            Touch(TouchPhase.Ended);
+            Host.Touches.Clear();
+            Host.Run(0.3f);
+            Touch(TouchPhase.Began);
+            Assert.Equal((2, 2, Color.black), (downs, ups, image.color));
         }
 
         [Fact]

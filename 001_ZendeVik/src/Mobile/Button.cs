@@ -13,6 +13,7 @@ namespace ZendeVik.Mobile
     {
         private bool HasLetGo { get; set; }
         private bool CanBePressed { get; set; }
+        private bool IsInteractable { get; set; } = true;
 
         [SerializeField]
         [Tooltip("The Image to perform effects on.")]
@@ -69,7 +70,7 @@ namespace ZendeVik.Mobile
             RelayClickToBehaviours();
 
             // This blocks another press until the release tint finishes, when HandleFingerUp sets
-            // CanBePressed back to true.
+            // CanBePressed back to whether the button is interactable.
             CanBePressed = false;
             HasLetGo = false;
 
@@ -119,12 +120,12 @@ namespace ZendeVik.Mobile
 
             // Set before the release tint, so the held updater stops on its next frame.
             HasLetGo = true;
-            ZendeVik.Utilities.GameHelper.Lerp(targetGraphics.color, onUpColour, colourLerpSpeed, // Lerp variables
+            ZendeVik.Utilities.GameHelper.Lerp(targetGraphics.color, IsInteractable ? onUpColour : inactiveColour, colourLerpSpeed, // Lerp variables
                 (col) =>
             {
                 targetGraphics.color = col;
             },// On change
-            () => CanBePressed = true); // On completed
+            () => CanBePressed = IsInteractable); // On completed
         }
 
         private void RelayClickToBehaviours()
@@ -151,6 +152,7 @@ namespace ZendeVik.Mobile
         {
             // Passing true makes the button pressable again, even in the middle of a press.
             CanBePressed = state;
+            IsInteractable = state;
 
             if (state == false)// if the state is false
             {
