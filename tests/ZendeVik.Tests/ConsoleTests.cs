@@ -102,6 +102,8 @@ namespace ZendeVik.Tests
             Assert.Contains(Line("Component 'Rigidbody' was removed from object Cube", Yellow), Enter("Remove Rigidbody"));
             Assert.Null(Cube.GetComponent<Rigidbody>());
             Assert.EndsWith(Line("Component 'Rigidbody' does not exist on 'Cube'.", Yellow), Enter("Remove Rigidbody"));
+            Enter("Add Image"); // the test runner loads a non-component Image first
+            Assert.NotNull(Cube.GetComponent<Image>());
         }
 
         [Fact]

@@ -22,9 +22,9 @@ namespace ZendeVik.NightConsole.Language.Keywords
 
             string toAdd = Token.GetArgumentPass(tokens, 0);
 
-            // First throws if no loaded type has that name; matching ignores case and namespace,
-            // so the first same-named type found is used.
-            Type type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(t => string.Compare(t.Name.ToLowerInvariant(), toAdd.ToLowerInvariant(), StringComparison.Ordinal) == 0);
+            // First throws if no loaded component type has that name; matching ignores case and
+            // namespace, so the first same-named component type found is used.
+            Type type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(t => typeof(Component).IsAssignableFrom(t) && string.Compare(t.Name.ToLowerInvariant(), toAdd.ToLowerInvariant(), StringComparison.Ordinal) == 0);
             component.gameObject.AddComponent(type);
 
             return base.Run(tokens);
