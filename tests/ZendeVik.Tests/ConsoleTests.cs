@@ -183,6 +183,8 @@ namespace ZendeVik.Tests
             Assert.Contains(box.Suggestions, s => s.Text == "experimentalSuggestions");
             Enter(":press Return");
             Assert.Equal("Set Selected", Program.InputField.text);
+            Program.InputField.text = " ";
+            Assert.False(box.IsExpanded);
             Assert.Equal(before, Program.LogText.text);
         }
 

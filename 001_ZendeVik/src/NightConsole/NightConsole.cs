@@ -363,8 +363,8 @@ namespace ZendeVik.NightConsole
         private void HandleInputChanged(string value)
         {
             // Looks up a keyword from the last space-separated word, so suggestions follow the
-            // word just typed; empty input gives null.
-            this.activeKeyword = GetKeyword(consoleInput.text.Length > 0 ? consoleInput.text.Split(new string[1] { " " }, StringSplitOptions.RemoveEmptyEntries).Last().Replace(" ", "") : null);
+            // word just typed; empty or blank input gives null.
+            this.activeKeyword = GetKeyword(consoleInput.text.Length > 0 ? consoleInput.text.Split(new string[1] { " " }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault()?.Replace(" ", "") : null);
             if (!experimentalSuggestions)
             {
                 return;
