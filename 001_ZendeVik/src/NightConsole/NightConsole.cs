@@ -160,7 +160,7 @@ namespace ZendeVik.NightConsole
             this.consoleInput.onValueChanged.AddListener(HandleInputChanged);
         }
 
-        private void OnDestroy()
+        private void OnDisable()
         {
             Application.logMessageReceived -= this.HandleUnityLog;
 
