@@ -17,7 +17,7 @@ namespace ZendeVik.NightConsole.Parsing
         /// </summary>
         public static Token[] TokenizeString(this string command)
         {
-            string[] splitString = command.Split(NightConsole.CommandArgumentSeperator[0]);
+            string[] splitString = command.Trim().Split(NightConsole.CommandArgumentSeperator[0]);
 
             // Keyword check.
             if(splitString.Length == 0)
@@ -25,8 +25,7 @@ namespace ZendeVik.NightConsole.Parsing
                 return null;
             }
 
-            // Trimming happens after the split, so leading spaces make the first word empty while
-            // the scan still starts from the trimmed text.
+            // The scan runs over the trimmed text too, so it starts at the first word.
             command = command.Trim();
 
             List<Token> tokens = new List<Token>() { splitString[0].ToToken() };
