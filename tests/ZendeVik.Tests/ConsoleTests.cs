@@ -81,6 +81,8 @@ namespace ZendeVik.Tests
             Enter("Set Selected label null", "Set This clampViewToBottom true");
             Assert.Null(p.label);
             Assert.EndsWith(Line("Unable to set 'nothing'!", Yellow), Enter("Set nothing 1"));
+            InGerman(() => Enter("Set v 1.5,2,3", "Set Speed 0.5"));
+            Assert.Equal((new Vector3(1.5f, 2, 3), 0.5f), (p.v, p.Speed));
         }
 
         [Fact]

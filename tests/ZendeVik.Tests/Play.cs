@@ -18,6 +18,15 @@ namespace ZendeVik.Tests
             Application.logMessageReceived += (message, trace, type) => logs.Add(message);
         }
 
+        /// <summary>Runs the call as on a machine whose decimal separator is a comma.</summary>
+        protected static void InGerman(System.Action call)
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { call(); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
         protected static T Make<T>(string name = null, Transform parent = null) where T : Component
         {
             var go = new GameObject(name ?? typeof(T).Name);

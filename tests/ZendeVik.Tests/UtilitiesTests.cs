@@ -37,6 +37,7 @@ namespace ZendeVik.Tests
             Assert.Equal(0f, "NULL".Parse<float>());
             Assert.Equal(new Vector3(1, 2, 3), "1, 2, 3".Parse<Vector3>());
             Assert.Equal(new Color(1, 0, 0), "1,0,0".Parse<Color>());
+            InGerman(() => Assert.Equal(new Vector3(0.5f, 2, 3), "0.5, 2, 3".Parse<Vector3>()));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace ZendeVik.Utilities
@@ -30,9 +31,9 @@ namespace ZendeVik.Utilities
                 {
                     var args = input.Replace(" ", "").Split(',');
 
-                    float x = float.Parse(args[0]);
-                    float y = float.Parse(args[1]);
-                    float z = float.Parse(args[2]);
+                    float x = float.Parse(args[0], CultureInfo.InvariantCulture);
+                    float y = float.Parse(args[1], CultureInfo.InvariantCulture);
+                    float z = float.Parse(args[2], CultureInfo.InvariantCulture);
 
                     return (T)(object)new Vector3(x, y, z);
                 }
@@ -41,8 +42,8 @@ namespace ZendeVik.Utilities
                 {
                     var args = input.Replace(" ", "").Split(',');
 
-                    float x = float.Parse(args[0]);
-                    float y = float.Parse(args[1]);
+                    float x = float.Parse(args[0], CultureInfo.InvariantCulture);
+                    float y = float.Parse(args[1], CultureInfo.InvariantCulture);
 
                     return (T)(object)new Vector2(x, y);
                 }
@@ -51,11 +52,11 @@ namespace ZendeVik.Utilities
                 {
                     var args = input.Replace(" ", "").Split(',');
 
-                    float r = float.Parse(args[0]);
-                    float g = float.Parse(args[1]);
-                    float b = float.Parse(args[2]);
+                    float r = float.Parse(args[0], CultureInfo.InvariantCulture);
+                    float g = float.Parse(args[1], CultureInfo.InvariantCulture);
+                    float b = float.Parse(args[2], CultureInfo.InvariantCulture);
                     // Alpha is optional: "1,0,0" gives an opaque red with a = 1.
-                    float a = (args.Length == 4) ? float.Parse(args[3]) : 1;
+                    float a = (args.Length == 4) ? float.Parse(args[3], CultureInfo.InvariantCulture) : 1;
 
                     return (T)(object)new Color(r, g, b, a);
                 }
@@ -64,9 +65,9 @@ namespace ZendeVik.Utilities
                 {
                     var args = input.Replace(" ", "").Split(',');
 
-                    float x = float.Parse(args[0]);
-                    float y = float.Parse(args[1]);
-                    float z = float.Parse(args[2]);
+                    float x = float.Parse(args[0], CultureInfo.InvariantCulture);
+                    float y = float.Parse(args[1], CultureInfo.InvariantCulture);
+                    float z = float.Parse(args[2], CultureInfo.InvariantCulture);
 
                     // The three values are Euler angles in degrees, not quaternion components.
                     return (T)(object)Quaternion.Euler(x, y, z);

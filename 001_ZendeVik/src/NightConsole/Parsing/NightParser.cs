@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using ZendeVik.Utilities;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -141,7 +142,7 @@ namespace ZendeVik.NightConsole.Parsing
             try
             {
                 // Direct conversion is tried first; lists and vectors fall through to the catch.
-                return Convert.ChangeType(argument, paramType);
+                return Convert.ChangeType(argument, paramType, CultureInfo.InvariantCulture);
             }
             catch
             {
@@ -168,7 +169,7 @@ namespace ZendeVik.NightConsole.Parsing
                         object convertedParam = null;
                         try
                         {
-                            convertedParam = Convert.ChangeType(values[i], paramType.GetGenericArguments().Single());
+                            convertedParam = Convert.ChangeType(values[i], paramType.GetGenericArguments().Single(), CultureInfo.InvariantCulture);
                         }
                         catch
                         {
@@ -189,9 +190,9 @@ namespace ZendeVik.NightConsole.Parsing
                         // Needs at least three comma-separated floats, e.g. "1,2,3"; fewer throw.
                         string[] vector = argument.Replace(" ", "").Split(',');
 
-                        float x = float.Parse(vector[0]);
-                        float y = float.Parse(vector[1]);
-                        float z = float.Parse(vector[2]);
+                        float x = float.Parse(vector[0], CultureInfo.InvariantCulture);
+                        float y = float.Parse(vector[1], CultureInfo.InvariantCulture);
+                        float z = float.Parse(vector[2], CultureInfo.InvariantCulture);
 
                         return new Vector3(x,y,z);
 
@@ -199,9 +200,9 @@ namespace ZendeVik.NightConsole.Parsing
 
                         string[] quaternion = argument.Replace(" ", "").Split(',');
 
-                        float xr = float.Parse(quaternion[0]);
-                        float yr = float.Parse(quaternion[1]);
-                        float zr = float.Parse(quaternion[2]);
+                        float xr = float.Parse(quaternion[0], CultureInfo.InvariantCulture);
+                        float yr = float.Parse(quaternion[1], CultureInfo.InvariantCulture);
+                        float zr = float.Parse(quaternion[2], CultureInfo.InvariantCulture);
 
                         // The three numbers are Euler angles in degrees, not quaternion
                         // components.
