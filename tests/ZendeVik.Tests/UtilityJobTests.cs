@@ -119,8 +119,9 @@ namespace ZendeVik.Tests
             Thread.Sleep(60);
             string time = Performance.EndBenchmark(id);
             Assert.True(time.EndsWith("s") && float.Parse(time.TrimEnd('s')) is >= 0.05f and < 5f, time);
+            _ = new byte[50_000_000];
             Performance.GCCollect(printDebugInfo: true);
-            Assert.Contains(logs, l => l.StartsWith("Garbage Collected!\nBefore: ") && l.Contains("\nAfter: "));
+            Assert.Contains(logs, l => l.StartsWith("Garbage Collected!\nBefore: ") && l.Contains("\nAfter: ") && l.Contains(" MB\nTime: "));
         }
 
         [Fact]

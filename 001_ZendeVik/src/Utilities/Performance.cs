@@ -46,9 +46,9 @@ namespace ZendeVik.Utilities
             if (printDebugInfo)
             {
                 int benchmarkId = StartBenchmark();
-                // Passing true lets finalizers run before measuring, so Before and After compare
-                // settled totals.
-                long total = GC.GetTotalMemory(true);
+                // Before is read without collecting, so it still holds the garbage; After is read
+                // once finalizers have run, as a settled total.
+                long total = GC.GetTotalMemory(false);
                 GC.Collect(generation, GCCollectionMode.Forced, false);
                 
                 long newTotal = GC.GetTotalMemory(true);
