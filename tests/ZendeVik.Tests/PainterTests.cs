@@ -91,6 +91,11 @@ namespace ZendeVik.Tests
             p.ClearAll();
             Assert.Equal(before, Pixels(p.maps[0]));
             Assert.NotEqual(Color.red, Pixels(p.maps[1])[0]);
+            var painted = p.maps[0].PaintedTexture;
+            p.maps[0].Dispose();
+            Host.Frame();
+            Assert.True(painted == null);
+            Assert.Equal(before, ((Texture2D)p.renderer.sharedMaterial.GetTexture("_MainTex")).GetPixels());
         }
 
         [Fact]

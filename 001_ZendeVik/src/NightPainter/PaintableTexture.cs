@@ -67,6 +67,16 @@ namespace ZendeVik.NightPainter
       {
          Clear();
 
+         // The material shows its own texture again before the render textures and materials made
+         // here are destroyed.
+         Material.SetTexture(ID, MainTexture);
+         UnityEngine.Object.Destroy(bufferTexture);
+         UnityEngine.Object.Destroy(PaintedTexture);
+         UnityEngine.Object.Destroy(fixedIslands);
+         UnityEngine.Object.Destroy(markedIslands);
+         UnityEngine.Object.Destroy(fixedIslandSeamMaterial);
+         UnityEngine.Object.Destroy(PaintMaterial);
+
          bufferTexture = null;
          PaintedTexture = null;
          fixedIslands = null;
