@@ -57,13 +57,15 @@ namespace ZendeVik.NightPainter
 
       /// <summary>
       /// Reads the pixel under the mouse from a fresh full screenshot; the texture is created on
-      /// every call.
+      /// every call and destroyed once read.
       /// </summary>
       public static Color SampleFromCursor()
       {
          Texture2D b = ScreenCapture.CaptureScreenshotAsTexture();
          Vector3 mousePosition = Input.mousePosition;
-         return b.GetPixel(Mathf.FloorToInt(mousePosition.x), Mathf.FloorToInt(mousePosition.y));
+         Color colour = b.GetPixel(Mathf.FloorToInt(mousePosition.x), Mathf.FloorToInt(mousePosition.y));
+         Destroy(b);
+         return colour;
       }
 
       #endregion
