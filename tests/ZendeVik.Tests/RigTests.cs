@@ -80,6 +80,9 @@ namespace ZendeVik.Tests
             ik.SetTargetPosition(new Vector3(0, 3, 4));
             ik.Solve();
             Assert.True(Vector3.Distance(hand.position, new Vector3(0, 1.2f, 1.6f)) < 0.05f, hand.position.ToString());
+            ik.SetTargetPosition(Vector3.zero); // at the shoulder
+            ik.Solve();
+            Assert.False(float.IsNaN(hand.position.x + hand.position.y + hand.position.z), hand.position.ToString());
         }
 
         [Fact]

@@ -116,9 +116,10 @@ namespace ZendeVik.NightIK
          middeLength = Vector3.Distance(middle.position, end.position);
          endLength = rootLength + middeLength;
          targetDistance = Vector3.Distance(root.position, target.position);
-         // Caps reach just under full limb length (99.9%), keeping adjacent/rootLength at most 1
-         // so Acos never returns NaN.
-         targetDistance = Mathf.Min(targetDistance, endLength - endLength * 0.001f);
+         // Keeps reach just inside what the two bones can span, from just over their difference to
+         // just under full limb length (99.9%), so adjacent/rootLength stays within -1..1 and Acos
+         // never returns NaN.
+         targetDistance = Mathf.Clamp(targetDistance, Mathf.Abs(rootLength - middeLength) + endLength * 0.001f, endLength - endLength * 0.001f);
          // Law of cosines: distance along the root-target line to the middle joint's projection.
          // E.g. bones 1 and 1, target 1.5 gives adjacent 0.75 and angle about 41.4 degrees.
          adjacent = (rootLength * rootLength - middeLength * middeLength + targetDistance * targetDistance) / (2f * targetDistance);
