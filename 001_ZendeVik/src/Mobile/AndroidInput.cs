@@ -44,6 +44,9 @@ namespace ZendeVik.Mobile
         /// </summary>
         public static RaycastHit? RaycastFinger(this Camera cam, int finger = 0, float distance = 1.3f, int mask = Physics.AllLayers, QueryTriggerInteraction interaction = QueryTriggerInteraction.UseGlobal)
         {
+            if (finger >= FingerCount || finger < 0)// no such finger touches, so nothing is under it
+                return null;
+
             var fingerPos = GetFinger(finger);
 
             if (Physics.Raycast(cam.ScreenPointToRay(fingerPos.position), out RaycastHit hit, distance, mask, interaction))
