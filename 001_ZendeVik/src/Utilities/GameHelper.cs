@@ -138,7 +138,7 @@ namespace ZendeVik.Utilities
             Transform[] trans = target.transform.root.GetComponentsInChildren<Transform>();
             if (trans != null && trans.Length > 0)
             {
-                return trans.First(t => t.gameObject.layer == layer).GetComponent<T>();
+                return trans.FirstOrDefault(t => t.gameObject.layer == layer)?.GetComponent<T>();
             }
             return default;
         }
