@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
@@ -42,9 +43,10 @@ public class Quest : ScriptableObject
                     currObj.canInteractWith = true;
                 }
                 
-                // For an ordered AND objective, an item stays locked and reset until the one
-                // before it is used. Otherwise unlocking follows validity.
-                if(condition == ObjectiveCondition.AND && !allowAnyOrder && i != 0 && !GameManager.QuestObjects[types[i - 1]].hasInteractedWith)
+                // For an ordered AND objective, an item stays locked and reset until every valid one
+                // before it is used; invalid ones, such as dead neighbours, do not block. Otherwise
+                // unlocking follows validity.
+                if(condition == ObjectiveCondition.AND && !allowAnyOrder && i != 0 && types.Take(i).Any(t => GameManager.QuestObjects[t].isValidQuestObjective && !GameManager.QuestObjects[t].hasInteractedWith))
                 {
                     currObj.canInteractWith = false;
                     currObj.hasInteractedWith = false;

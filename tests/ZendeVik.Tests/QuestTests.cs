@@ -123,12 +123,13 @@ namespace ZendeVik.Tests
             Assert.Equal((true, false, false), (Q(Fridge).canInteractWith, Q(Meat).canInteractWith, Q(QuestObjectType.Cooker).canInteractWith));
             Q(Meat).OnInteract(p);
             Assert.False(Q(Meat).hasInteractedWith);
-            // AND skips invalid objects; OR needs a used object that is still unlocked.
+            // AND skips invalid objects, also in its order; OR needs a used object that is still unlocked.
             var and = new Quest.Objective { types = new[] { Jimmy, Mary } };
             var or = new Quest.Objective { types = new[] { Jimmy, Mary }, condition = Quest.Objective.ObjectiveCondition.OR };
             Q(Mary).hasInteractedWith = true;
             Assert.False(and.HasCompleted());
             Q(Jimmy).isValidQuestObjective = false;
+            and.RefreshObjective();
             Assert.True(and.HasCompleted());
             Q(Mary).canInteractWith = false;
             Assert.False(or.HasCompleted());
