@@ -209,11 +209,11 @@ public class PlayerControlModule : MonoBehaviour
         {
             // The input turns into world space along the body's facing and is kept flat so looking
             // up or down never lifts the player.
-            _mPos = _body.TransformDirection(_mPos);
-            _mPos.y = 0;
+            Vector3 force = _body.TransformDirection(_mPos);
+            force.y = 0;
             // Spin is zeroed so collisions cannot turn the body away from where the mouse points.
             _physicsBody.angularVelocity = Vector3.zero;
-            _physicsBody.AddForce(_mPos * _speed, ForceMode.Force);
+            _physicsBody.AddForce(force * _speed, ForceMode.Force);
         }
     }
     #endregion

@@ -86,6 +86,11 @@ namespace ZendeVik.Tests
             Assert.True(steps.isPlaying && steps.volume > 0.5f && view.localPosition.y != 1f);
             Host.Release(KeyCode.W);
             Assert.True(player.transform.position.x > 1f && Mathf.Abs(player.transform.position.z) < 0.01f);
+            // At a low frame rate several physics steps share one input and still push along the facing.
+            Host.Press(KeyCode.W);
+            Host.Run(1f, 0.06f);
+            Host.Release(KeyCode.W);
+            Assert.True(player.transform.position.x > 3f && Mathf.Abs(player.transform.position.z) < 0.01f);
             Look(0, -100);
             Look(0, 2);
             Assert.True(view.forward.x > 0f && view.forward.y < -0.9f);
