@@ -44,10 +44,11 @@ public class DialogModule : MonoBehaviour
             currentDialog = null;
             currentDialogIndex = 0;
 
-            // The callback is cleared after invoking so a later dialog cannot fire it a second
-            // time.
-            onDialogFinished?.Invoke();
+            // The callback is cleared before invoking so a later dialog cannot fire it a second
+            // time, and a dialog it opens keeps its own.
+            Action finished = onDialogFinished;
             onDialogFinished = null;
+            finished?.Invoke();
             return;
         }
 

@@ -88,6 +88,11 @@ namespace ZendeVik.Tests
             p.DialogModule.OpenTree(null, d);
             Host.Tap(KeyCode.F);
             Assert.Equal((1, false), (calls, BoxOpen));
+            // A dialog opened by the end of another calls back its own end.
+            p.DialogModule.OpenTree(null, d, () => p.DialogModule.OpenTree(null, d, () => calls++));
+            Host.Tap(KeyCode.F);
+            Host.Tap(KeyCode.F);
+            Assert.Equal(2, calls);
         }
 
         [Fact]
