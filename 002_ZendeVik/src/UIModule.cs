@@ -160,7 +160,7 @@ public class UIModule : MonoBehaviour
                 {
                     pauseStart = i;
                 }
-                else if (text[i] == '>')
+                else if (text[i] == '>' && pauseStart != -1)
                 {
                     // Example: "<d:0.1>" gives key "d:0.1", so each later letter waits 0.1
                     // seconds.
