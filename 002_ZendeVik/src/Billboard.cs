@@ -9,6 +9,8 @@ public class Billboard : MonoBehaviour
 
     private void OnUpdate(int index)
     {
+        // A destroyed billboard takes its update off the Updater.
+        if (this == null) { Updater.Remove(index); return; }
         transform.LookAt(PlayerControlModule.instance.transform);
         // LookAt points the local +Z axis at the player; adding 180 degrees to yaw turns the back
         // face toward the player instead, and x is zeroed to keep it upright.
