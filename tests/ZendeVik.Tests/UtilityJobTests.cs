@@ -50,6 +50,14 @@ namespace ZendeVik.Tests
             Host.RegisterResource("Prefabs/Core/crate", prefab.gameObject);
             var spawned = Pool.GetFromPool<Listener>("crate", position: Vector3.up);
             Assert.True(spawned != prefab && spawned.made == 1 && spawned.transform.position == Vector3.up);
+            Listener c = Make<Listener>("C"), d = Make<Listener>("D"), e = Make<Listener>("E");
+            c.AddToPool("crate"); d.AddToPool("crate");
+            UnityEngine.Object.DestroyImmediate(c.gameObject);
+            Assert.True(Pool.GetFromPool<Listener>("crate") == d);
+            e.AddToPool("crate");
+            UnityEngine.Object.DestroyImmediate(e.gameObject);
+            Assert.Null(Pool.GetFromPool<Listener>("crate"));
+            Assert.Equal(1, Pool.GetFromPool<Listener>("crate").made);
         }
 
         [Fact]

@@ -56,19 +56,18 @@ namespace ZendeVik.Utilities
 
 			public GameObject GetObject()
 			{
-				// An empty or destroyed head clears the whole group and returns null; callers must
-				// handle null.
+				// Destroyed entries are dropped and the next one is tried; with none left it returns
+				// null, callers must handle null, and the caller removes the drained group.
 				if (Objects.Count == 0)
 				{
-					Dispose();
 					return null;
 				}
 
 				GameObject Object = Objects[0];
 				if (Object == null)
 				{
-					Dispose();
-					return null;
+					Objects.RemoveAt(0);
+					return GetObject();
 				}
 
 				Objects.RemoveAt(0);
@@ -200,9 +199,8 @@ namespace ZendeVik.Utilities
 				else
 				if (typeof(Component).IsAssignableFrom(typeof(T)))
 				{
-					// Throws when the group gives back null, since GetComponent is called on it
-					// directly.
-					Object = Group.GetObject().GetComponent<T>();
+					// A group with no live object left gives back null, and so the default.
+					Object = Group.GetObject() is GameObject got ? got.GetComponent<T>() : default;
 					Successfull = true;
 				}
 				else
