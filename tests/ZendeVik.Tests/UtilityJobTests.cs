@@ -53,7 +53,8 @@ namespace ZendeVik.Tests
             Listener c = Make<Listener>("C"), d = Make<Listener>("D"), e = Make<Listener>("E");
             c.AddToPool("crate"); d.AddToPool("crate");
             UnityEngine.Object.DestroyImmediate(c.gameObject);
-            Assert.True(Pool.GetFromPool<Listener>("crate") == d);
+            Assert.True(Pool.GetFromPool<Listener>("crate", position: Vector3.up, rotation: Quaternion.Euler(0, 90, 0), parent: shelf) == d);
+            Assert.True(d.transform.parent == shelf && d.transform.position == Vector3.up && Near(d.transform.rotation, Quaternion.Euler(0, 90, 0)));
             e.AddToPool("crate");
             UnityEngine.Object.DestroyImmediate(e.gameObject);
             Assert.Null(Pool.GetFromPool<Listener>("crate"));

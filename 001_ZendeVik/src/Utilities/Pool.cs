@@ -54,7 +54,7 @@ namespace ZendeVik.Utilities
 				Objects = new List<GameObject>();
 			}
 
-			public GameObject GetObject()
+			public GameObject GetObject(Vector3 position, Quaternion rotation, Transform parent)
 			{
 				// Destroyed entries are dropped and the next one is tried; with none left it returns
 				// null, callers must handle null, and the caller removes the drained group.
@@ -67,14 +67,16 @@ namespace ZendeVik.Utilities
 				if (Object == null)
 				{
 					Objects.RemoveAt(0);
-					return GetObject();
+					return GetObject(position, rotation, parent);
 				}
 
 				Objects.RemoveAt(0);
 
 				// Unparents the object and puts it back in the active scene before it is shown, so
-				// it does not stay under storage.
+				// it does not stay under storage, then places it as a spawned one would be.
 				Scene.MoveObjectToActiveScene(Object);
+				Object.transform.SetParent(parent);
+				Object.transform.SetPositionAndRotation(position, rotation);
 				Object.SetActive(true);
 
 				if (TraceLevel == TraceLevel.Verbose)
@@ -193,14 +195,14 @@ namespace ZendeVik.Utilities
 
 				if (typeof(T) == typeof(GameObject))
 				{
-					Object = (T)(object)Group.GetObject();
+					Object = (T)(object)Group.GetObject(position, rotation, parent);
 					Successfull = true;
 				}
 				else
 				if (typeof(Component).IsAssignableFrom(typeof(T)))
 				{
 					// A group with no live object left gives back null, and so the default.
-					Object = Group.GetObject() is GameObject got ? got.GetComponent<T>() : default;
+					Object = Group.GetObject(position, rotation, parent) is GameObject got ? got.GetComponent<T>() : default;
 					Successfull = true;
 				}
 				else

@@ -61,7 +61,7 @@ namespace ZendeVik.NightConsole.UI
         public void AddSuggestion(Suggestion suggestion)
         {
             Suggestions.Add(suggestion);
-            // Pooled items keep their old parent and transform, so both are reset here before use.
+            // Pooled items come back with no parent, so the parent and local transform are set here.
             Transform item = Utilities.Pool.GetFromPool<Transform>("SuggestionTemplate", "Core/UI");
             item.SetParent(content);
             Utilities.GameHelper.ResetLocalTransform(item);
