@@ -27,6 +27,16 @@ namespace ZendeVik.Tests
                 new ValueSmoother.ValueGroup(10f, 9f, v => b = v, 0.5f));
             Host.Run(10 / 60f);
             Assert.Equal((1f, 9f, 1), (a, b, completed));
+            float c = 0;
+            int other = 0;
+            Updater.Create(index => Updater.Remove(index));
+            var stopped = ValueSmoother.Smooth(false, null, new ValueSmoother.ValueGroup(0f, 1f, v => c = v, 0.25f));
+            Updater.Create(index => other++);
+            Host.Frame();
+            float stoppedAt = c;
+            stopped.Stop();
+            Host.Run(5 / 60f);
+            Assert.Equal((stoppedAt, 6), (c, other));
         }
 
         [Fact]

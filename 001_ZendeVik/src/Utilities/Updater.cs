@@ -137,6 +137,11 @@ namespace ZendeVik.Utilities
             Instance.Updates.RemoveAt(index);
         }
 
+        /// <summary>
+        /// Removes the update that runs the given logic, wherever earlier removals have moved it.
+        /// </summary>
+        public static void Remove(Action<int> logic) => Remove(Instance.Updates.FindIndex(update => update.Logic == logic));
+
         private static void CreateInstance()
         {
             // Outside play mode no instance is made, so Create and Remove would then find Instance

@@ -109,7 +109,7 @@ namespace ZendeVik.Utilities
                 return;
             }
 
-            Updater.Remove(updaterIndex);
+            Updater.Remove(InternalSmooth);
             updaterIndex = -1;
         }
 
