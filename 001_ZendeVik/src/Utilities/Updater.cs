@@ -79,10 +79,15 @@ namespace ZendeVik.Utilities
             private void ExecuteAllOfType(UpdateType type)
             {
                 // The index passed in is the current list position, which moves when earlier
-                // entries are removed.
+                // entries are removed; when a run removes its entry, the slot is run again for the
+                // entry that moved into it.
                 for (int i = 0; i < Updates.Count; i++)
                     if (Updates[i].UpdateType == type)
+                    {
+                        Action<int> logic = Updates[i].Logic;
                         Updates[i].Execute(i);
+                        if (i < Updates.Count && Updates[i].Logic != logic) i--;
+                    }
             }
 
             private void RemoveAllOfType(PersistanceType type)
