@@ -75,14 +75,11 @@ namespace ZendeVik.Utilities
         {
             var q = a * Quaternion.Inverse(b);
 
-            float angle;
-            Vector3 axis;
-
-            q.ToAngleAxis(out angle, out axis);
+            q.ToAngleAxis(out float angle, out Vector3 axis);
 
             // Maps angles above 180 to the negative side so the shorter way round is used: 270
             // degrees becomes -90.
-            angle = angle > 180f ? angle -= 360f : angle;
+            angle = angle > 180f ? angle - 360f : angle;
             return (Mathf.Deg2Rad * angle / t) * axis;
         }
 
