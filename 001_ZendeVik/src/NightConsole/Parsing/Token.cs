@@ -22,11 +22,11 @@ namespace ZendeVik.NightConsole.Parsing
             {
                 if (tokens[i].Keyword != null)
                 {
-                    return tokens[i].Keyword?.KeywordToComponent();
+                    return tokens[i].Keyword.KeywordToComponent();
                 }
             }
 
-            return tokens[0].Keyword?.KeywordToComponent() ?? null;
+            return tokens[0].Keyword?.KeywordToComponent();
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace ZendeVik.NightConsole.Parsing
         /// <summary>
         /// A raw argument wins; otherwise the type name of the token's keyword component is used.
         /// </summary>
-        public static string ParseCommandArgumentPass(string rawArg, Token rawToken) => rawArg ?? rawToken?.Keyword?.KeywordToComponent()?.GetType()?.Name ?? null;
+        public static string ParseCommandArgumentPass(string rawArg, Token rawToken) => rawArg ?? rawToken?.Keyword?.KeywordToComponent()?.GetType()?.Name;
 
         public Token(string input)
         {

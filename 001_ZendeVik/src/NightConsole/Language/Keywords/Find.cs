@@ -16,7 +16,7 @@ namespace ZendeVik.NightConsole.Language.Keywords
             string componentName = Token.GetArgumentPass(tokens, 1) ?? "Transform";
 
             // GameObject.Find only sees active objects; a miss passes null to Select, which warns.
-            Component selectedComp = GameObject.Find(gameObjectName)?.GetComponent(componentName) ?? null;
+            Component selectedComp = GameObject.Find(gameObjectName)?.GetComponent(componentName);
 
             NightConsole.Select(selectedComp);
 
