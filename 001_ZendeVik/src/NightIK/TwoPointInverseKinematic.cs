@@ -176,8 +176,7 @@ namespace ZendeVik.NightIK
 
          if (target == null)
          {
-            GameObject o = new GameObject("Target");
-            target = o.transform;
+            target = new GameObject("Target").transform;
             target.SetParent(this.transform.parent);
             target.position = end.position;
             target.localRotation = Quaternion.identity;
@@ -185,8 +184,7 @@ namespace ZendeVik.NightIK
 
          if (hint == null)
          {
-            GameObject g = new GameObject("Hint");
-            hint = g.transform;
+            hint = new GameObject("Hint").transform;
             hint.SetParent(this.transform.parent);
             // Hint starts slightly above the target, in the parent's space.
             hint.localPosition = target.localPosition + new Vector3(0, 0.03f, 0);

@@ -156,9 +156,8 @@ namespace ZendeVik.NightPainter
 
          // With no mapID and no maps, maps[0] throws.
          PaintableTexture map = GetMapByID(mapID ?? maps[0].ID);
-         RenderTexture active = map.PaintedTexture;
 
-         Texture2D texture2D = GameHelper.ToTexture2D(active);
+         Texture2D texture2D = GameHelper.ToTexture2D(map.PaintedTexture);
 
          byte[] bytes;
 

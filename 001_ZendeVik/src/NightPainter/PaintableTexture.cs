@@ -212,28 +212,24 @@ namespace ZendeVik.NightPainter
 
       private Texture2D CreateDefaultTexture(int width, int height)
       {
-         Texture2D t = new Texture2D(width, height)
+         return new Texture2D(width, height)
          {
             filterMode = Options.filterMode,
             wrapMode = Options.wrapMode,
             anisoLevel = 0
          };
-
-         return t;
       }
 
       private RenderTexture CreateRenderTextureFromDefault()
       {
          // Square texture of Options.resolution on both sides, with no depth buffer.
-         RenderTexture r = new RenderTexture(Options.resolution, Options.resolution, 0)
+         return new RenderTexture(Options.resolution, Options.resolution, 0)
          {
             filterMode = Options.filterMode,
             wrapMode = Options.wrapMode,
             useMipMap = Options.mipMaps,
             anisoLevel = 0
          };
-
-         return r;
       }
    }
 }

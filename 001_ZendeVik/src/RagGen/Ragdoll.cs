@@ -204,11 +204,9 @@ namespace ZendeVik.RagGen
         {
             weight = newWeight;
             float weightFactor = TotalWeightFactor;
-            float weightPart;
             for (int i = 0; i < Bones.Length; i++)
             {
-                weightPart = weight * (Bones[i].settingsProfile.weight / weightFactor);
-                Bones[i].PhysicsBody.mass = weightPart;
+                Bones[i].PhysicsBody.mass = weight * (Bones[i].settingsProfile.weight / weightFactor);
             }
 
             // Runs after the masses are set because the limit springs below scale with mass.

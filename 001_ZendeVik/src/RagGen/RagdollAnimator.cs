@@ -93,11 +93,10 @@ namespace ZendeVik.RagGen
         private void MatchAnimation()
         {
             float deltaTime = Time.fixedDeltaTime;
-            Bone bone;
 
             for (int i = 0;i < Ragdoll.Bones.Length; i++)
             {
-                bone = Ragdoll.Bones[i];
+                Bone bone = Ragdoll.Bones[i];
 
                 // Velocity comes from the poses before PreviousPose is overwritten at the end of
                 // this iteration.

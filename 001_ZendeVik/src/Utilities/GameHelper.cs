@@ -126,9 +126,8 @@ namespace ZendeVik.Utilities
 
         public static T TryGetFromArray<T>(this T[] array, Func<T, bool> match)
         {
-            T t = default;
             for (int i = 0; i < array.Length; i++) if (match(array[i])) return array[i];
-            return t;
+            return default;
         }
         #endregion
 

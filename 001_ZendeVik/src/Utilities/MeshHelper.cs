@@ -39,8 +39,7 @@ namespace ZendeVik.Utilities
         }
         public static Vector3 MousePositionToWorld(this Camera view)
         {
-            Vector3 mPos = view.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, view.transform.position.z)).Invert();
-            return mPos;
+            return view.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, view.transform.position.z)).Invert();
         }
         public static void DrawSelectionGrid(this MeshFilter rend, Camera viewReference, Vector3 start, Material material = null)
         {

@@ -44,7 +44,7 @@ namespace ZendeVik.Utilities
 
         static async Task<bool> InternalDownload(string url, string fileLocation, Action<float> progress = null)
         {
-            bool complete = await Task.Run(async () =>
+            return await Task.Run(async () =>
             {
                 try
                 {
@@ -73,7 +73,6 @@ namespace ZendeVik.Utilities
                 }
                 return false;
             }).ConfigureAwait(true);
-            return complete;
         }
     }
 }
