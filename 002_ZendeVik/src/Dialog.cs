@@ -4,7 +4,7 @@ using UnityEngine;
 [CreateAssetMenu(fileName = "Dialog", menuName = "Ordinary Day/Dialog", order = 1)]
 public class Dialog : ScriptableObject
 {
-    [System.Serializable]
+    [Serializable]
     public class DialogOption
     {
         public string actor = "Neighbour";

@@ -341,5 +341,5 @@ public class GameManager : MonoBehaviour
         return raysastResult.Count > 0 ? raysastResult[0].gameObject : null;
     }
 
-    public static System.Action onQuestComplete;
+    public static Action onQuestComplete;
 }

@@ -14,7 +14,7 @@ namespace ZendeVik.Mobile
 
         [Space]
         [SerializeField]
-        private UnityEngine.Transform flash;
+        private Transform flash;
 
         [Space]
         [SerializeField]

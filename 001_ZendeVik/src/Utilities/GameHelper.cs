@@ -246,7 +246,7 @@ namespace ZendeVik.Utilities
         
 
         //Transform helpers
-        public static void MoveTowards(this Rigidbody a, Transform b, float speed = 14f, System.Action onFinish = null)
+        public static void MoveTowards(this Rigidbody a, Transform b, float speed = 14f, Action onFinish = null)
         {
             Updater.Create(idx =>
             {
@@ -264,7 +264,7 @@ namespace ZendeVik.Utilities
                 a.position = pos;
             });
         }
-        public static void MoveTowards(this Transform a, Vector3 b, float speed = 14f, bool local = false, System.Action onFinish = null)
+        public static void MoveTowards(this Transform a, Vector3 b, float speed = 14f, bool local = false, Action onFinish = null)
         {
             Updater.Create(idx =>
             {
@@ -289,7 +289,7 @@ namespace ZendeVik.Utilities
                 }
             });
         }
-        public static void MoveTowards(this Transform a, Transform b, float speed = 14f, System.Action onFinish = null)
+        public static void MoveTowards(this Transform a, Transform b, float speed = 14f, Action onFinish = null)
         {
             Updater.Create(idx =>
             {
@@ -307,7 +307,7 @@ namespace ZendeVik.Utilities
                 a.position = pos;
             });
         }
-        public static void MoveTowards(this Vector3 a, Vector3 b, float speed = 14f, System.Action<Vector3> onValueChanged = null, System.Action onFinish = null)
+        public static void MoveTowards(this Vector3 a, Vector3 b, float speed = 14f, Action<Vector3> onValueChanged = null, Action onFinish = null)
         {
             Updater.Create(idx =>
             {
@@ -324,7 +324,7 @@ namespace ZendeVik.Utilities
                 onValueChanged?.Invoke(a);
             });
         }
-        public static void Lerp(this Color a, Color b, float speed = 14f, System.Action<Color> onValueChanged = null, System.Action onFinish = null, System.Func<bool> cancel = null)
+        public static void Lerp(this Color a, Color b, float speed = 14f, Action<Color> onValueChanged = null, Action onFinish = null, Func<bool> cancel = null)
         {
             Updater.Create(idx =>
             {

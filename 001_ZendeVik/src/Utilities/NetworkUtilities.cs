@@ -56,7 +56,7 @@ namespace ZendeVik.Utilities
                         }
                         else
                         {
-                            using (FileStream stream = new FileStream(fileLocation, System.IO.FileMode.Create))
+                            using (FileStream stream = new FileStream(fileLocation, FileMode.Create))
                             {
                                 byte[] data = await response.Content.ReadAsByteArrayAsync();
                                 if (await stream.WriteToFile(data, progress))

@@ -11,7 +11,7 @@ namespace ZendeVik.Mobile.Utilities
         /// Opens the specified URL.
         /// </summary>
         /// <param name="url">URL to open.</param>
-        public static void OpenURL(System.String url)
+        public static void OpenURL(string url)
         {
             Application.OpenURL(url);
         }

@@ -132,7 +132,7 @@ namespace ZendeVik.NightConsole.UI
         /// </summary>
         private void PreCache(int cacheSize = 10)
         {
-            GameObject itemTemplate = UnityEngine.Resources.Load<GameObject>("Prefabs/Core/UI/SuggestionTemplate");
+            GameObject itemTemplate = Resources.Load<GameObject>("Prefabs/Core/UI/SuggestionTemplate");
             for (int i = 0; i < cacheSize; i++)
             {
                 // The template is loaded once and cloned cacheSize times, 10 by default.

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Reflection;
+using ZendeVik.NightConsole.AI;
 using ZendeVik.NightConsole.Parsing;
 using UnityEngine;
 
@@ -52,27 +54,27 @@ namespace ZendeVik.NightConsole.Language.Keywords
             return false;
         }
 
-        public override ZendeVik.NightConsole.AI.Suggestion[] KeywordToSuggestions(Component selected)
+        public override Suggestion[] KeywordToSuggestions(Component selected)
         {
             if (selected == null)
             {
-                return new ZendeVik.NightConsole.AI.Suggestion[] { new ZendeVik.NightConsole.AI.Suggestion("This") };
+                return new Suggestion[] { new Suggestion("This") };
             }
             else
             {
                 FieldInfo[] fields = selected.GetType().GetFields(NightConsole.AllFlags);
                 PropertyInfo[] properties = selected.GetType().GetProperties(NightConsole.AllFlags);
                 // "Selected" and "This" are listed first, ahead of the member names.
-                System.Collections.Generic.List<ZendeVik.NightConsole.AI.Suggestion> suggestions = new System.Collections.Generic.List<ZendeVik.NightConsole.AI.Suggestion>(fields.Length + properties.Length) { new ZendeVik.NightConsole.AI.Suggestion("Selected"), new ZendeVik.NightConsole.AI.Suggestion("This") };
+                List<Suggestion> suggestions = new List<Suggestion>(fields.Length + properties.Length) { new Suggestion("Selected"), new Suggestion("This") };
 
                 for (int i = 0; i < fields.Length; i++)
                 {
-                    suggestions.Add(new ZendeVik.NightConsole.AI.Suggestion(fields[i].Name));
+                    suggestions.Add(new Suggestion(fields[i].Name));
                 }
 
                 for (int i = 0; i < properties.Length; i++)
                 {
-                    suggestions.Add(new ZendeVik.NightConsole.AI.Suggestion(properties[i].Name));
+                    suggestions.Add(new Suggestion(properties[i].Name));
                 }
 
                 return suggestions.ToArray();
