@@ -334,11 +334,11 @@ public class GameManager : MonoBehaviour
     private GameObject TryGetUI()
     {
         var eventSystem = EventSystem.current;
-        var raysastResult = new List<RaycastResult>();
-        EventSystem.current.RaycastAll(new PointerEventData(eventSystem) { position = Input.mousePosition }, raysastResult);
+        var raycastResults = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(new PointerEventData(eventSystem) { position = Input.mousePosition }, raycastResults);
 
         // The first raycast result is treated as the topmost UI element under the pointer.
-        return raysastResult.Count > 0 ? raysastResult[0].gameObject : null;
+        return raycastResults.Count > 0 ? raycastResults[0].gameObject : null;
     }
 
     public static Action onQuestComplete;

@@ -41,7 +41,7 @@ public class PlayerControlModule : MonoBehaviour
     /// </summary>
     private float shakeTimer = -1f;
     [HideInInspector] public bool allowHeadbob = true;
-    private bool isBobingUp = true;
+    private bool isBobbingUp = true;
 
     #region Variables
 
@@ -292,7 +292,7 @@ public class PlayerControlModule : MonoBehaviour
     {
         if (isShaking || !allowHeadbob) return;
 
-        if (isBobingUp)
+        if (isBobbingUp)
         {
             if (view.transform.localPosition.y < maxBobHeight.y)
             {
@@ -301,14 +301,14 @@ public class PlayerControlModule : MonoBehaviour
                 view.transform.localPosition = new Vector3(0, Mathf.MoveTowards(view.transform.localPosition.y,
                     maxBobHeight.y, GetBobSpeed() * Time.fixedDeltaTime), 0);
             }
-            else isBobingUp = false;
+            else isBobbingUp = false;
         }
         else if (view.transform.localPosition.y > maxBobHeight.x)
         {
             view.transform.localPosition = new Vector3(0, Mathf.MoveTowards(view.transform.localPosition.y,
                 maxBobHeight.x, GetBobSpeed() * Time.fixedDeltaTime), 0);
         }
-        else isBobingUp = true;
+        else isBobbingUp = true;
     }
 
     private float GetBobSpeed()

@@ -141,7 +141,7 @@ public class UIModule : MonoBehaviour
             string text = processedText.Replace("{RandomAlive}", GameManager.allAlive.Count > 1 ? GameManager.allAlive.FirstOrDefault(n => n.type.ToString() != option.actor).type.ToString() : string.Empty);
 
             dialogText.text = string.Empty;
-            int pauseStart = -1;
+            int tagStart = -1;
             float delay = 0.05f;
 
             voiceSource.pitch = option.pitch;
@@ -158,32 +158,32 @@ public class UIModule : MonoBehaviour
 
                 if (text[i] == '<')
                 {
-                    pauseStart = i;
+                    tagStart = i;
                 }
-                else if (text[i] == '>' && pauseStart != -1)
+                else if (text[i] == '>' && tagStart != -1)
                 {
                     // Example: "<d:0.1>" gives key "d:0.1", so each later letter waits 0.1
                     // seconds.
-                    string pauseKey = text.Substring(pauseStart, i - pauseStart).ToLowerInvariant().Replace("<", string.Empty).Replace(">", string.Empty);
-                    if (pauseKey.StartsWith("d:"))
+                    string tagKey = text.Substring(tagStart, i - tagStart).ToLowerInvariant().Replace("<", string.Empty).Replace(">", string.Empty);
+                    if (tagKey.StartsWith("d:"))
                     {
                         // Invariant culture keeps "0.1" parsing the same on locales that use a
                         // decimal comma.
-                        delay = float.Parse(pauseKey.Replace("d:", string.Empty), CultureInfo.InvariantCulture);
+                        delay = float.Parse(tagKey.Replace("d:", string.Empty), CultureInfo.InvariantCulture);
                     }
-                    else if(pauseKey.StartsWith("rd"))
+                    else if(tagKey.StartsWith("rd"))
                     {
                         // "rd" resets both the letter delay and the pitch to the line's defaults.
                         delay = 0.05f;
                         voiceSource.pitch = option.pitch;
                     }
-                    else if(pauseKey.StartsWith("p:"))
+                    else if(tagKey.StartsWith("p:"))
                     {
-                        voiceSource.pitch = float.Parse(pauseKey.Replace("p:", string.Empty), CultureInfo.InvariantCulture);
+                        voiceSource.pitch = float.Parse(tagKey.Replace("p:", string.Empty), CultureInfo.InvariantCulture);
                     }
-                    pauseStart = -1;
+                    tagStart = -1;
                 }
-                else if (pauseStart == -1)
+                else if (tagStart == -1)
                 {
                     dialogText.text += text[i];
                     yield return new WaitForSeconds(delay);

@@ -47,9 +47,9 @@ namespace ZendeVik.Mobile
             if (finger >= FingerCount || finger < 0)// no such finger touches, so nothing is under it
                 return null;
 
-            var fingerPos = GetFinger(finger);
+            var touch = GetFinger(finger);
 
-            if (Physics.Raycast(cam.ScreenPointToRay(fingerPos.position), out RaycastHit hit, distance, mask, interaction))
+            if (Physics.Raycast(cam.ScreenPointToRay(touch.position), out RaycastHit hit, distance, mask, interaction))
             {
                 return hit;
             }

@@ -83,8 +83,8 @@ namespace ZendeVik.NightIK
 
       private float angle;
       private float rootLength;
-      private float middeLength;
-      private float endLength;
+      private float middleLength;
+      private float limbLength;
       private float targetDistance;
       private float adjacent;
 
@@ -113,16 +113,16 @@ namespace ZendeVik.NightIK
          Vector3 planeNormal = Vector3.Cross(hint.position - root.position, middle.position - root.position);
 
          rootLength = Vector3.Distance(root.position, middle.position);
-         middeLength = Vector3.Distance(middle.position, end.position);
-         endLength = rootLength + middeLength;
+         middleLength = Vector3.Distance(middle.position, end.position);
+         limbLength = rootLength + middleLength;
          targetDistance = Vector3.Distance(root.position, target.position);
          // Keeps reach just inside what the two bones can span, from just over their difference to
          // just under full limb length (99.9%), so adjacent/rootLength stays within -1..1 and Acos
          // never returns NaN.
-         targetDistance = Mathf.Clamp(targetDistance, Mathf.Abs(rootLength - middeLength) + endLength * 0.001f, endLength - endLength * 0.001f);
+         targetDistance = Mathf.Clamp(targetDistance, Mathf.Abs(rootLength - middleLength) + limbLength * 0.001f, limbLength - limbLength * 0.001f);
          // Law of cosines: distance along the root-target line to the middle joint's projection.
          // E.g. bones 1 and 1, target 1.5 gives adjacent 0.75 and angle about 41.4 degrees.
-         adjacent = (rootLength * rootLength - middeLength * middeLength + targetDistance * targetDistance) / (2f * targetDistance);
+         adjacent = (rootLength * rootLength - middleLength * middleLength + targetDistance * targetDistance) / (2f * targetDistance);
          angle = Mathf.Acos(adjacent / rootLength) * Mathf.Rad2Deg;
 
          root.RotateAround(root.position, planeNormal, -angle);

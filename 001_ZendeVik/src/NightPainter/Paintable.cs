@@ -61,10 +61,10 @@ namespace ZendeVik.NightPainter
       /// </summary>
       public static Color SampleFromCursor()
       {
-         Texture2D b = ScreenCapture.CaptureScreenshotAsTexture();
+         Texture2D screenshot = ScreenCapture.CaptureScreenshotAsTexture();
          Vector3 mousePosition = Input.mousePosition;
-         Color colour = b.GetPixel(Mathf.FloorToInt(mousePosition.x), Mathf.FloorToInt(mousePosition.y));
-         Destroy(b);
+         Color colour = screenshot.GetPixel(Mathf.FloorToInt(mousePosition.x), Mathf.FloorToInt(mousePosition.y));
+         Destroy(screenshot);
          return colour;
       }
 

@@ -111,7 +111,7 @@ namespace ZendeVik.Utilities
 		/// loads.
 		/// </summary>
 		[RuntimeInitializeOnLoadMethod]
-		private static void InternalIntiailize ()
+		private static void InternalInitialize ()
 		{
 			if (!(Storage)) return;
 			
@@ -191,19 +191,19 @@ namespace ZendeVik.Utilities
 			PoolGroup Group = GetGroup(ID);
 			if (Group != null)
 			{
-				bool Successfull = false;
+				bool Successful = false;
 
 				if (typeof(T) == typeof(GameObject))
 				{
 					Object = (T)(object)Group.GetObject(position, rotation, parent);
-					Successfull = true;
+					Successful = true;
 				}
 				else
 				if (typeof(Component).IsAssignableFrom(typeof(T)))
 				{
 					// A group with no live object left gives back null, and so the default.
 					Object = Group.GetObject(position, rotation, parent) is GameObject got ? got.GetComponent<T>() : default;
-					Successfull = true;
+					Successful = true;
 				}
 				else
 				if (TraceLevel == TraceLevel.Verbose)
@@ -213,7 +213,7 @@ namespace ZendeVik.Utilities
 				if (Group.Empty)
 					RemoveGroup(ID);
 
-				if (Successfull)
+				if (Successful)
 					foreach (IPoolListner listener in GetListeners(Object))
 						listener.OnObjectUnPooled();
 			}

@@ -53,19 +53,19 @@ namespace ZendeVik.Utilities
             if (startAlpha < targetAlpha)
                 for (float alpha = startAlpha; alpha < targetAlpha; alpha += speed * Time.deltaTime)
                 {
-                    var backround = from;
-                    backround.a = alpha;
+                    var background = from;
+                    background.a = alpha;
 
-                    onAlphaChanged?.Invoke(backround);
+                    onAlphaChanged?.Invoke(background);
                     await Task.Delay(10);
                 }
             else
                 for (float alpha = startAlpha; alpha > targetAlpha; alpha -= speed * Time.deltaTime)
                 {
-                    var backround = from;
-                    backround.a = alpha;
+                    var background = from;
+                    background.a = alpha;
 
-                    onAlphaChanged?.Invoke(backround);
+                    onAlphaChanged?.Invoke(background);
                     await Task.Delay(10);
                 }
 

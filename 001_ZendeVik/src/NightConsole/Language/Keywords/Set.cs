@@ -42,11 +42,11 @@ namespace ZendeVik.NightConsole.Language.Keywords
             }
             else if (property != null)
             {
-                var fieldValue = NightParser.ParseArgument(args, property.PropertyType);
+                var propertyValue = NightParser.ParseArgument(args, property.PropertyType);
 
                 // A property without a setter throws here.
-                property.SetValue(objToSet, fieldValue);
-                Debug.Log($"{memberToSet} = {fieldValue ?? "null"}");
+                property.SetValue(objToSet, propertyValue);
+                Debug.Log($"{memberToSet} = {propertyValue ?? "null"}");
                 return true;
             }
 
