@@ -61,7 +61,7 @@ public class InteractionModule : MonoBehaviour
         // Reaches 3 units from the view, hits every layer, ignores triggers, and searches up the
         // hierarchy so child colliders count.
         if (Physics.Raycast(PlayerControlModule.view.transform.position, PlayerControlModule.view.transform.forward, out var hit, 3f,
-                                 ~0, QueryTriggerInteraction.Ignore))
+                                 Physics.AllLayers, QueryTriggerInteraction.Ignore))
             return hit.collider.GetComponentInParent<Interactable>();
 
         return null;

@@ -29,7 +29,7 @@ namespace ZendeVik.NightIK
 
       [Space(20)]
       [SerializeField] private float detectionDistance = 0.08f;
-      [SerializeField] private LayerMask mask = ~0;
+      [SerializeField] private LayerMask mask = Physics.AllLayers;
 
       [Space]
       [SerializeField] private RotationAxis axis = RotationAxis.Down;

@@ -220,8 +220,8 @@ namespace ZendeVik.RagGen
                 ConfigurableJoint joint = bone.Joint;
                 Rigidbody rigidbody = bone.PhysicsBody;
 
-                joint.axis = new Vector3(1, 0, 0);
-                joint.secondaryAxis = bone.isRoot ? new Vector3(0, 1, 0) : new Vector3(0, 0, 1);
+                joint.axis = Vector3.right;
+                joint.secondaryAxis = bone.isRoot ? Vector3.up : Vector3.forward;
 
                 joint.angularXLimitSpring = new SoftJointLimitSpring
                 {
