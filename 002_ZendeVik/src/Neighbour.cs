@@ -22,7 +22,7 @@ public class Neighbour : QuestObject
 
     private void Start()
     {
-        // Registered in Start. GameManager moves it to allKilled when it dies.
+        // Registered in Start. Its death moves it to GameManager.allKilled.
         GameManager.allAlive.Add(this);
     }
 

@@ -77,9 +77,9 @@ public class ObjectiveHandler : MonoBehaviour
         {
             var obj = Instantiate(PlayerControlModule.UIModule.objectivePrefab).transform;
             obj.SetParent(PlayerControlModule.UIModule.objectiveAnchor);
-            obj.transform.localPosition = Vector3.zero;
-            obj.transform.localRotation = Quaternion.identity;
-            obj.transform.localScale = Vector3.one;
+            obj.localPosition = Vector3.zero;
+            obj.localRotation = Quaternion.identity;
+            obj.localScale = Vector3.one;
 
             objective.objectiveText = obj.GetComponentInChildren<TextMeshProUGUI>();
             objective.objectiveText.text = objective.objectiveName;
