@@ -24,7 +24,7 @@ namespace ZendeVik.Tests
         void Poke() => count++;
     }
 
-    /// <summary>L1/L2: the example's scene, driven by typed lines as a player types them (Program.Enter).</summary>
+    /// <summary>The example's scene, driven by typed lines as a player types them (Program.Enter).</summary>
     public class ConsoleTests : Play
     {
         const string White = "FFFFFFFF", Yellow = "FFEB04FF";
